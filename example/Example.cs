@@ -7,7 +7,7 @@ using UnityEngine.UI;
 
 public static class Example
 {
-    private const string FIGURES = ".@RA#X+";
+    public const string FIGURES = ".@RA#X+";
 
     private static readonly string[] MOVE_BUTTONS = { "UpLeft", "Up", "UpRight", "Left", "Stay", "Right", "DownLeft", "Down", "DownRight", "Teleport", "SafeTeleport" };
     private static readonly string[] END_BUTTONS = { "ResetGame", "Quit" };
