@@ -405,7 +405,7 @@ public class ControlScript : MonoBehaviour
 
     private GameObject BuildCell(int i, int j)
     {
-        GameObject gcell = Instantiate(cell) as GameObject;
+        GameObject gcell = Instantiate(cell);
         gcell.transform.SetParent(gridPanel.transform, false);
         gcell.name = "Cell" + i + "-" + j;
         float width = 1f / WIDTH_IN_CELLS;
