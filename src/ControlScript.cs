@@ -466,10 +466,10 @@ public class ControlScript : MonoBehaviour
             {
                 int tempx = UnityEngine.Random.Range(2, 19);
                 int tempy = UnityEngine.Random.Range(2, 12);
-                int up = 2 * UnityEngine.Random.Range(0, 2) - 1;
                 int right = 2 * UnityEngine.Random.Range(0, 2) - 1;
-                tempx = pX + tempx * up;
-                tempy = pY + tempy * right;
+                int up = 2 * UnityEngine.Random.Range(0, 2) - 1;
+                tempx = pX + tempx * right;
+                tempy = pY + tempy * up;
                 if (curr[tempx, tempy] == SPRITE_NONE)
                 {
                     curr[tempx, tempy] = SPRITE_ROBOT;
@@ -484,10 +484,10 @@ public class ControlScript : MonoBehaviour
             {
                 int tempx = UnityEngine.Random.Range(3, 19);
                 int tempy = UnityEngine.Random.Range(3, 12);
-                int up = 2 * UnityEngine.Random.Range(0, 2) - 1;
                 int right = 2 * UnityEngine.Random.Range(0, 2) - 1;
-                tempx = pX + tempx * up;
-                tempy = pY + tempy * right;
+                int up = 2 * UnityEngine.Random.Range(0, 2) - 1;
+                tempx = pX + tempx * right;
+                tempy = pY + tempy * up;
                 if (curr[tempx, tempy] == SPRITE_NONE)
                 {
                     curr[tempx, tempy] = SPRITE_ALIEN;
